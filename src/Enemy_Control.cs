@@ -2738,6 +2738,7 @@ public class Enemy_Control : MonoBehaviour
 
     public void InitAura(eAuraType type, float value, float range)
     {
+        auraType = type;
         auraValue = value;
         auraRange = range;
 
