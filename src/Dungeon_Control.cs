@@ -60,29 +60,10 @@ public class Dungeon_Control : MonoBehaviour
         new Vector2Int(1, 1), new Vector2Int(1, -1), new Vector2Int(-1, 1), new Vector2Int(-1, -1)
     };
 
-    void Awake()
-    {
-        // Build here only if a layout is set and nobody has built the level yet.
-        if (activeTileMap == null && !string.IsNullOrEmpty(layoutFile))
-            BuildLevel();
-    }
-
     public void BuildLevel()
     {
-        string path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Levels", layoutFile);
-
-        if (!System.IO.File.Exists(path))
-        {
-            Debug.Log("Dungeon_Control: level layout not found: " + path);
-            return;
-        }
-
-        BuildLevel(System.IO.File.ReadAllLines(path));
-    }
-
-    // Builds the level from layout lines: row 0 is the top line (largest y), column is x.
-    public void BuildLevel(string[] lines)
-    {
+        string[] lines = System.IO.File.ReadAllLines(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Levels", layoutFile));
+        // Row 0 is the top line (largest y), the column is x.
         List<string> rows = new List<string>();
         foreach (string line in lines)
             rows.Add(line.TrimEnd('\r', '\n'));
