@@ -51,7 +51,7 @@ public class Scene
         goCam.transform.position = new Vector3(11.5f, 16f, 6.5f);
         goCam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
         GameObject hud = Child("HUD", goCam);
-        GameObject joystick = Button("JoystickCol", hud, -0.8f, -0.35f, 0.3f);
+        GameObject joystick = Button("JoystickCol", hud, -0.9f, -0.4f, 0.2f);
         GameObject skillTree = Button("SkillButton", hud, -0.9f, 0.5f, 0.1f);
         GameObject stats = Button("StatsButton", hud, -0.75f, 0.5f, 0.1f);
         Button("LootButton", hud, -0.6f, 0.5f, 0.1f);
@@ -150,7 +150,7 @@ public class Scene
         p.init.maxTarAttDecrease = 50f;
         p.init.bleedingStrength = 20f;
         p.init.infectionRange = 3f;
-        p.targetWeightDirection = new float[] { 0f, -5f, -10f };
+        p.targetWeightDirection = new float[] { 0f, 5f, 10f };
         p.targetWeightDistance = new float[] { 1f, 2f, 3f };
         string[] sounds = System.Enum.GetNames(typeof(ePlayerSoundType));
         p.soundClip = new Player_Control.SoundClip[sounds.Length];

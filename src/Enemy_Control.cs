@@ -319,9 +319,8 @@ public class Enemy_Control : MonoBehaviour
                                     affected.Add(checkedEnemy);
 
                                 // This picks the nearest listener within 5 units that can see the
-                                // corpse. It compares against the entry at index 0, so that entry
-                                // can win without passing the checks.
-                                if (checkedEnemy.AI.listenToOtherDied && checkedEnemy.CheckLineOfSight(transform.position) && Vector3.Distance(checkedEnemy.transform.position, transform.position) < 5f && Vector3.Distance(checkedEnemy.transform.position, transform.position) < Vector3.Distance(remote.spawnControl.enemies[(int)eEnemyList.active][index].transform.position, transform.position))
+                                // corpse; the first one found is compared with no earlier pick.
+                                if (checkedEnemy.AI.listenToOtherDied && checkedEnemy.CheckLineOfSight(transform.position) && Vector3.Distance(checkedEnemy.transform.position, transform.position) < 5f && (!canOverrideOtherDead || Vector3.Distance(checkedEnemy.transform.position, transform.position) < Vector3.Distance(remote.spawnControl.enemies[(int)eEnemyList.active][index].transform.position, transform.position)))
                                 {
                                     index = i;
                                     canOverrideOtherDead = true;
@@ -2378,8 +2377,11 @@ public class Enemy_Control : MonoBehaviour
         }
 
         // Enemies with an immortal aura may block up to 75%. All others are capped at 35%.
-        if (auraType == eAuraType.immortal && defense.toBlock > 0.75f)
-            defense.toBlock = 0.75f;
+        if (auraType == eAuraType.immortal)
+        {
+            if (defense.toBlock > 0.75f)
+                defense.toBlock = 0.75f;
+        }
         else if (defense.toBlock > 0.35f)
             defense.toBlock = 0.35f;
 

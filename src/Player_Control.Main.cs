@@ -245,7 +245,12 @@ public partial class Player_Control : MonoBehaviour
 
         if (joystickActive)
         {
-            MoveJoystick();
+            // Steering lasts while Input_Control holds the joystick; a dead player or a message
+            // drops the hold.
+            if (remote.inputControl.joystickColPressed)
+                MoveJoystick();
+            else
+                initJoystickStop();
         }
         else if (userAttackList.Count > 0)
         {
