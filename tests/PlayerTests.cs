@@ -112,7 +112,7 @@ public class PlayerTests
     }
 
     // With the direction weight at its most, the enemy in front is picked over a nearer one
-    // behind the player (angleToPlayer: 1 when the player faces the enemy).
+    // behind the player (angleToPlayer is 0 toward the enemy faced, the lower weight wins).
     [Fact]
     public void AutoTargetingPrefersTheEnemyThePlayerFaces()
     {
