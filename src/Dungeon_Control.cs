@@ -64,9 +64,7 @@ public class Dungeon_Control : MonoBehaviour
     {
         string[] lines = System.IO.File.ReadAllLines(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Levels", layoutFile));
         // Row 0 is the top line (largest y), the column is x.
-        List<string> rows = new List<string>();
-        foreach (string line in lines)
-            rows.Add(line.TrimEnd('\r', '\n'));
+        List<string> rows = new List<string>(lines);
         while (rows.Count > 0 && rows[rows.Count - 1].Trim().Length == 0)
             rows.RemoveAt(rows.Count - 1);
 

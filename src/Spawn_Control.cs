@@ -25,8 +25,6 @@ public class Spawn_Control : MonoBehaviour
     public GameObject frozenDeadFX;
     public AudioClip[] frozenDeadSFX;
 
-    private Dungeon_Control dungeonControl;
-
     void Awake()
     {
         enemies = new List<Enemy_Control>[System.Enum.GetNames(typeof(eEnemyList)).Length];
@@ -50,8 +48,7 @@ public class Spawn_Control : MonoBehaviour
 
     public void SpawnLevel()
     {
-        dungeonControl = InstanceFinder.Find<Dungeon_Control>();
-        foreach (Dungeon_Control.strMonsterSpawn spawn in dungeonControl.monsterSpawns)
+        foreach (Dungeon_Control.strMonsterSpawn spawn in InstanceFinder.Find<Dungeon_Control>().monsterSpawns)
         {
             InitSpawnNewEnemy(Dungeon_Control.Tile2Pos(spawn.tile, true), monsters[spawn.index], monsterLevel, eEnemyQualityType.normal, 1f, 1f);
         }
@@ -59,7 +56,7 @@ public class Spawn_Control : MonoBehaviour
 
     public Enemy_Control InitSpawnNewEnemy(Vector3 pos, MonsterClass monClass, int lvl, eEnemyQualityType quality, float lifeScale, float damageScale)
     {
-        dungeonControl = InstanceFinder.Find<Dungeon_Control>();
+        Dungeon_Control dungeonControl = InstanceFinder.Find<Dungeon_Control>();
         Enemy_Control enemy = Instantiate(enemyPrefab, pos, Quaternion.identity);
         enemy.gameObject.SetActive(true);
         enemy.monClass = monClass;
