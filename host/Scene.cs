@@ -79,7 +79,7 @@ public class Scene
         scene.spawn = goSpawn.AddComponent<Spawn_Control>();
         scene.spawn.enemyPrefab = EnemyPrefab();
         scene.spawn.monsterLevel = 1;
-        scene.spawn.monsters = new MonsterClass[] { Monster("Skeleton", eEnemyAttackMode.melee, 1.5f), Monster("Archer", eEnemyAttackMode.ranged, 8f), Monster("Shaman", eEnemyAttackMode.grenade, 6f) };
+        scene.spawn.monsters = new MonsterClass[] { Monster("Skeleton", eEnemyAttackMode.melee, 1.5f), Monster("Archer", eEnemyAttackMode.ranged, 8f), Monster("Shaman", eEnemyAttackMode.grenade, 6f), Monster("Spitter", eEnemyAttackMode.spray, 3f), Monster("Boar", eEnemyAttackMode.rammer, 5f) };
         scene.spawn.monsters[2].grenadeType = eGrenadeType.spit;
         scene.spawn.monsters[2].damPoison = 1f;
         scene.spawn.monsters[2].durPoison = 3f;
@@ -89,6 +89,8 @@ public class Scene
         scene.spawn.monsters[2].skill.resurrectChance = 1f;
         scene.spawn.monsters[2].skill.resurrectInterval = 5f;
         scene.spawn.qualityScale = new EnemyQualityClass[] { Quality(1f, Color.white), Quality(2f, Color.blue), Quality(3f, Color.yellow), Quality(4f, Color.red) };
+        // A champion or a rare in about every second monster; no uniques.
+        scene.spawn.qualityChance = new float[] { 0f, 0.3f, 0.2f, 0f };
         scene.spawn.auraValue = new float[] { 0f, 5f, 0.3f, 0.5f, 0.5f, 1.5f, 1.5f, 1.5f, 100f, 2f };
         scene.spawn.auraRange = 6f;
         scene.spawn.buffFX = Prefabs(System.Enum.GetNames(typeof(eEnemyBuffFX)), true);
@@ -474,7 +476,7 @@ public class Scene
         sb.AppendLine("t=" + Time.time.ToString("0.00") + " player " + Dungeon_Control.Pos2Tile(player.transform.position) + " life " + player.life.ToString("0.#") + "/" + player.lifeMax + " potion " + player.potion.life.ToString("0.#") + "/" + player.potion.lifeMax + " " + player.AI.state + (player.AI.dead ? " dead" : "") + " target " + (target != null ? target.nameID : "-") + " xp " + player.xp);
         foreach (Enemy_Control enemy in spawn.enemies[(int)eEnemyList.normal])
         {
-            sb.AppendLine("  enemy " + enemy.nameID + " " + Dungeon_Control.Pos2Tile(enemy.transform.position) + " life " + enemy.life.ToString("0.#") + "/" + enemy.lifeMax.ToString("0.#") + " " + enemy.AI.state + (enemy.AI.isActive ? " awake" : " asleep"));
+            sb.AppendLine("  enemy " + enemy.nameID + (enemy.quality != eEnemyQualityType.normal ? " " + enemy.quality : "") + Aura(enemy) + " " + Dungeon_Control.Pos2Tile(enemy.transform.position) + " life " + enemy.life.ToString("0.#") + "/" + enemy.lifeMax.ToString("0.#") + " " + enemy.AI.state + (enemy.AI.isActive ? " awake" : " asleep"));
         }
         List<string> screens = new List<string>();
         for (int i = 0; i < game.guiInfo.Length; i++)
@@ -487,5 +489,19 @@ public class Scene
         AudioSource ui = game.GetComponent<AudioSource>();
         sb.Append("  screens " + string.Join(",", screens) + "; portal " + (input.TeleportReady ? "ready" : "cooling") + "; ui sound " + (ui.isPlaying ? ui.clip.name : "-"));
         return sb.ToString();
+    }
+
+    // The aura an enemy carries, or "in aura" while a pulse's aura plane or sphere shows on it.
+    private static string Aura(Enemy_Control enemy)
+    {
+        if (enemy.auraType != eAuraType.none)
+            return " " + enemy.auraType + " aura";
+        for (int i = 0; i < enemy.transform.childCount; i++)
+        {
+            GameObject part = enemy.transform.GetChild(i).gameObject;
+            if ((part.tag == "auraPlane" || part.tag == "fxSphere") && part.activeSelf)
+                return " in aura";
+        }
+        return "";
     }
 }

@@ -15,6 +15,7 @@ public class Spawn_Control : MonoBehaviour
     // Indexed by the layout's monster digit and by eEnemyQualityType.
     public MonsterClass[] monsters;
     public EnemyQualityClass[] qualityScale;
+    public float[] qualityChance;
     // A rare enemy carries an aura of a random type; its value indexed by eAuraType.
     public float[] auraValue;
     public float auraRange;
@@ -50,7 +51,16 @@ public class Spawn_Control : MonoBehaviour
     {
         foreach (Dungeon_Control.strMonsterSpawn spawn in InstanceFinder.Find<Dungeon_Control>().monsterSpawns)
         {
-            InitSpawnNewEnemy(Dungeon_Control.Tile2Pos(spawn.tile, true), monsters[spawn.index], monsterLevel, eEnemyQualityType.normal, 1f, 1f);
+            // One roll a monster, its chances taken in turn from the rarest quality; the rest stay normal.
+            eEnemyQualityType quality = eEnemyQualityType.normal;
+            float roll = Random.value;
+            for (int i = qualityChance.Length - 1; i > 0 && quality == eEnemyQualityType.normal; i--)
+            {
+                if (roll < qualityChance[i])
+                    quality = (eEnemyQualityType)i;
+                roll -= qualityChance[i];
+            }
+            InitSpawnNewEnemy(Dungeon_Control.Tile2Pos(spawn.tile, true), monsters[spawn.index], monsterLevel, quality, 1f, 1f);
         }
     }
 

@@ -345,6 +345,20 @@ public class EnemyTests
         Assert.Equal(Vector3.one, Play.Enemy(scene, "Skeleton").transform.localScale);
     }
 
+    // The level's monsters roll their quality as they spawn; with seed 1 the archer is a rare
+    // with an aura and the spitter in the shaman's room a champion.
+    [Fact]
+    public void TheLevelsMonstersRollTheirQuality()
+    {
+        Scene scene = Scene.Build();
+        Enemy_Control archer = Play.Enemy(scene, "Archer");
+        Assert.Equal(eEnemyQualityType.rare, archer.quality);
+        Assert.Equal(90f, archer.lifeMax);
+        Assert.NotEqual(eAuraType.none, archer.auraType);
+        Assert.Equal(eEnemyQualityType.champion, Play.Enemy(scene, "Spitter").quality);
+        Assert.Equal(eEnemyQualityType.normal, Play.Enemy(scene, "Skeleton").quality);
+    }
+
     // Job 19: nearest first, ties by lowest life; lowest life; lowest weight; help distance
     // descending.
     [Fact]
