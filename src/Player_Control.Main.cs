@@ -307,7 +307,7 @@ public partial class Player_Control : MonoBehaviour
 
         if (Vector3.Distance(transform.position, enemy.transform.position) > reach)
         {
-            Vector2Int enemyTile = Dungeon_Control.Pos2Tile(enemy.transform.position);
+            Vector2Int enemyTile = enemy.movement.tile;
             if (path.Count == 0 || path[path.Count - 1] != enemyTile)
             {
                 path = remote.dungeonControl.MakePath(transform.position, Dungeon_Control.Tile2Pos(enemyTile), 0);

@@ -148,6 +148,23 @@ public class InputTests
         Assert.True(Vector3.Distance(scene.player.transform.position, skeleton.transform.position) <= scene.player.AI.meleeRange);
     }
 
+    // The skeleton that follows the player stops in the gap, its body short of the gap's tile
+    // it holds; the player walks to the tile held, the only way there, and kills it.
+    [Fact]
+    public void TapOnAnEnemyHoldingTheGapReachesIt()
+    {
+        Scene scene = Scene.Build(seed: 3);
+        Enemy_Control skeleton = Play.Enemy(scene, "Skeleton");
+        scene.Tap(scene.ScreenOf(3f, 3f));
+        scene.Frames(3f);
+        Assert.Equal(new Vector2Int(6, 4), skeleton.movement.tile);
+        Assert.NotEqual(skeleton.movement.tile, Play.Tile(skeleton));
+        scene.Tap(scene.ScreenOf(6f, 4f));
+        scene.Frames(6f);
+        Assert.False(skeleton.AI.isAlive);
+        Assert.Equal(10, scene.player.xp);
+    }
+
     [Fact]
     public void SkillButtonOrKeyCastsTheSlotSkillAtTheTarget()
     {
