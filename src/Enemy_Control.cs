@@ -397,7 +397,7 @@ public class Enemy_Control : MonoBehaviour
                 AI.lineOfSightToPlayer = CheckLineOfSight(remote.playerControl.transform.position);
                 // Outside the arena, after losing line of sight for longer than agroDuration, the
                 // enemy goes to sleep again.
-                if (!AI.lineOfSightToPlayer && Time.time - AI.lastTimeLoS > AI.agroDuration)
+                if (!AI.lineOfSightToPlayer && Time.time - AI.lastTimeLoS > AI.agroDuration && remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
                 {
                     AI.isActive = false;
                     UpdateVisibility(false);
@@ -2094,16 +2094,15 @@ public class Enemy_Control : MonoBehaviour
                 // counted.
                 remote.gameControl.arcade.damTotalRanged += Mathf.Clamp(damFinal, 0, life);
 
-                // This adds the whole running total, not just this hit.
                 if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
-                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutRanged += remote.gameControl.arcade.damTotalRanged;
+                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutRanged += Mathf.Clamp(damFinal, 0, life);
             }
             else
             {
                 remote.gameControl.arcade.damTotalMelee += Mathf.Clamp(damFinal, 0, life);
 
                 if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
-                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutMelee += remote.gameControl.arcade.damTotalMelee;
+                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutMelee += Mathf.Clamp(damFinal, 0, life);
             }
 
             remote.gameControl.InitDamageMessage(transform.position, new DamageClass(damage.type, damFinal, 0f, 0f, 0f), crit);
@@ -2356,9 +2355,7 @@ public class Enemy_Control : MonoBehaviour
         }
 
         attack.rating = (int)(init.attackRating * modifier[(int)eEnemyMod.attackRating]);
-        // The cast to int drops fractions before the 0.2 s minimum is applied. Example: 1.5 s
-        // scaled by 0.7 becomes 1.
-        attack.speed = (int)(init.attackSpeed * modifier[(int)eEnemyMod.attackSpeed]);
+        attack.speed = init.attackSpeed * modifier[(int)eEnemyMod.attackSpeed];
 
         if (attack.speed < 0.2f)
             attack.speed = 0.2f;

@@ -178,6 +178,13 @@ public class Input_Control : MonoBehaviour {
         return -1;
     }
 
+    // A finger is lifted once its touch has ended or was cancelled, or once it is no longer on
+    // the screen.
+    private bool FingerLifted (int fingerID) {
+        int index = GetIndexByFingerID(fingerID);
+        return index < 0 || Input.GetTouch(index).phase == TouchPhase.Ended || Input.GetTouch(index).phase == TouchPhase.Canceled;
+    }
+
     void Update () {
 
         if (gameControl.LevelLoadingEvent.dungeonIsReadyToPlay) {
@@ -231,10 +238,7 @@ public class Input_Control : MonoBehaviour {
 
             if (floorColPressed) {
                 if (gameControl.isTouchScreen) {
-                    // The Ended check and the position read both use the tracked finger's index,
-                    // but touchCount > 0 only guards the first; with a finger still down, Stay
-                    // takes the other branch.
-                    if (Input.touchCount > 0 && Input.GetTouch(GetIndexByFingerID(fingerIDfloorCol)).phase == TouchPhase.Ended) {
+                    if (FingerLifted(fingerIDfloorCol)) {
                         FloorColRelease();
                     } else {
                         FloorColStay(gameCam.ScreenPointToRay(Input.GetTouch(GetIndexByFingerID(fingerIDfloorCol)).position));
@@ -250,7 +254,7 @@ public class Input_Control : MonoBehaviour {
 
             if (joystickColPressed) {
                 if (gameControl.isTouchScreen) {
-                    if (Input.touchCount > 0 && Input.GetTouch(GetIndexByFingerID(fingerIDjoystick)).phase == TouchPhase.Ended) {
+                    if (FingerLifted(fingerIDjoystick)) {
                         JoystickColRelease();
                     } else {
                         JoystickColStay(Input.GetTouch(GetIndexByFingerID(fingerIDjoystick)).position);
@@ -268,10 +272,8 @@ public class Input_Control : MonoBehaviour {
             for (int i = 0; i < 5; ++i) {
                 if (skillButtonPressed[i]) {
                     if (gameControl.isTouchScreen) {
-                        if (Input.touchCount > 0) {
-                            if (Input.GetTouch(GetIndexByFingerID(fingerIDskillButton[i])).phase == TouchPhase.Ended) {
-                                skillButtonPressed[i] = false;
-                            }
+                        if (FingerLifted(fingerIDskillButton[i])) {
+                            skillButtonPressed[i] = false;
                         }
                     } else {
                         if (Input.GetMouseButtonUp(0)) {

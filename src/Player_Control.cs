@@ -303,7 +303,7 @@ public partial class Player_Control : MonoBehaviour
                 magicDamAdded += GetDamageByType(userAttackDamageList, eDamageType.magic).x;
                 if (newUserAttack != null && newUserAttack.damageMagicFromPhys > 0f)
                 {
-                    magicDamAdded += cast.force * newUserAttack.damageMagicFromPhys;
+                    magicDamAdded += physDamReceived * newUserAttack.damageMagicFromPhys;
                 }
                 if (newUserAttack != null && newUserAttack.addMagicDam > 0f)
                 {

@@ -39,11 +39,13 @@ public class EnemyTests
     }
 
     // Woken within aggro range, the enemy behind a wall sleeps once out of sight longer than
-    // agroDuration (5 s).
-    [Fact]
-    public void AnEnemyOutOfSightTooLongSleeps()
+    // agroDuration (5 s); in the arena it stays awake.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AnEnemyOutOfSightTooLongSleepsOutsideTheArena(bool arena)
     {
-        Scene scene = Scene.Build();
+        Scene scene = Scene.Build(arena: arena);
         Fight.Clear(scene);
         scene.player.transform.position = Fight.Pos(11, 11);
         Enemy_Control skeleton = Fight.Spawn(scene, Fight.Passive(scene, 0), 9, 10);
@@ -53,7 +55,7 @@ public class EnemyTests
         scene.Frames(4.5f);
         Assert.True(skeleton.AI.isActive);
         scene.Frames(1.5f);
-        Assert.False(skeleton.AI.isActive);
+        Assert.Equal(arena, skeleton.AI.isActive);
     }
 
     // Job 15: the skeleton rushes at a harmless player and hits it in melee.
@@ -150,6 +152,7 @@ public class EnemyTests
         skeleton.GetDamage(Fight.Damage(eDamageType.physic, 20f));
         Assert.False(skeleton.AI.isAlive);
         Assert.Equal(30f, scene.game.arcade.damTotalMelee);
+        Assert.Equal(30f, scene.game.stats[scene.game.arcade.stageIndex].damageOutMelee);
         Assert.Equal(10, scene.player.xp);
         Assert.Single(Object.FindObjectOfType<floorLoot>().drops);
         Assert.DoesNotContain(skeleton, scene.spawn.enemies[(int)eEnemyList.normal]);
@@ -284,13 +287,15 @@ public class EnemyTests
     }
 
     [Fact]
-    public void AttackSpeedIsCutToWholeSecondsButNotBelowAFifthOfASecond()
+    public void AttackSpeedKeepsItsFractionButNotBelowAFifthOfASecond()
     {
         Scene scene = Scene.Build();
         scene.game.sleepCheat = true;
         Enemy_Control skeleton = Play.Enemy(scene, "Skeleton");
         skeleton.AddModOverTime(eEnemyMod.attackSpeed, 0.9f, 10f);
-        Assert.Equal(1f, skeleton.attack.speed);
+        Assert.Equal(1.9f, skeleton.attack.speed, 3);
+        skeleton.AddModOverTime(eEnemyMod.attackSpeed, -0.5f, 10f);
+        Assert.Equal(0.5f, skeleton.attack.speed, 3);
         skeleton.AddModOverTime(eEnemyMod.attackSpeed, -0.9f, 10f);
         Assert.Equal(0.2f, skeleton.attack.speed);
     }

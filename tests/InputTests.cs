@@ -165,6 +165,27 @@ public class InputTests
         Assert.Equal(10, scene.player.xp);
     }
 
+    // A finger cancelled or gone from the screen without an Ended phase lets go of what it held.
+    [Fact]
+    public void AFingerCancelledOrGoneReleasesTheFloorJoystickAndSkillButton()
+    {
+        Scene scene = Quiet(touch: true);
+        scene.Press(scene.ScreenOf(5f, 9f));
+        Input.SetTouches(new Touch { fingerId = 0, position = scene.ScreenOf(5f, 9f), phase = TouchPhase.Canceled });
+        scene.Frames(0.2f);
+        Assert.False(scene.input.floorColPressed);
+
+        scene.Press(scene.ScreenOf("JoystickCol"));
+        Input.SetTouches();
+        scene.Frames(0.2f);
+        Assert.False(scene.input.joystickColPressed);
+
+        scene.Tap(scene.ScreenOf(19f, 7f));
+        scene.Press(scene.ScreenOf("SkillButton02"));
+        Input.SetTouches(new Touch { fingerId = 0, position = scene.ScreenOf("SkillButton02"), phase = TouchPhase.Canceled });
+        Assert.Equal(0, Casts(scene, 2f));
+    }
+
     [Fact]
     public void SkillButtonOrKeyCastsTheSlotSkillAtTheTarget()
     {

@@ -33,6 +33,12 @@ public class PlayerTests
         scene.player.HitEnemy(skeleton);
         Assert.True(skeleton.life < skeleton.lifeMax);
         Assert.Equal(10.5f, scene.player.potion.life);
+
+        // Magic drawn from a melee hit's physical damage follows the damage rolled, not the cast force.
+        float before = skeleton.life;
+        scene.player.cast.force = 0f;
+        scene.player.HitEnemy(skeleton, new UserAttack { attackMode = eAttackMode.melee, damageMagicFromPhys = 1f, removePhysDamage = true });
+        Assert.True(skeleton.life < before);
     }
 
     [Fact]
