@@ -2088,21 +2088,23 @@ public class Enemy_Control : MonoBehaviour
             damFinal += saveSmallDamage;
             saveSmallDamage = 0f;
 
+            // The damage counted for stats is capped at the remaining life, so overkill is not
+            // counted.
+            float damCounted = Mathf.Clamp(damFinal, 0, life);
+
             if (remote.playerControl.AI.attackMode == eAttackMode.ranged)
             {
-                // The damage counted for stats is capped at the remaining life, so overkill is not
-                // counted.
-                remote.gameControl.arcade.damTotalRanged += Mathf.Clamp(damFinal, 0, life);
+                remote.gameControl.arcade.damTotalRanged += damCounted;
 
                 if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
-                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutRanged += Mathf.Clamp(damFinal, 0, life);
+                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutRanged += damCounted;
             }
             else
             {
-                remote.gameControl.arcade.damTotalMelee += Mathf.Clamp(damFinal, 0, life);
+                remote.gameControl.arcade.damTotalMelee += damCounted;
 
                 if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
-                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutMelee += Mathf.Clamp(damFinal, 0, life);
+                    remote.gameControl.stats[remote.gameControl.arcade.stageIndex].damageOutMelee += damCounted;
             }
 
             remote.gameControl.InitDamageMessage(transform.position, new DamageClass(damage.type, damFinal, 0f, 0f, 0f), crit);
