@@ -197,9 +197,8 @@ public class Input_Control : MonoBehaviour {
             }
 
             if (TeleportReady == false) {
-                // Despite its name this is the elapsed time since the portal was placed.
-                float timeLeft = Time.time - TeleportLastTime;
-                if (timeLeft > playerControl.cooldownPortal) {
+                float timeElapsed = Time.time - TeleportLastTime;
+                if (timeElapsed > playerControl.cooldownPortal) {
                     TeleportReady = true;
                     matControlPortal.mainTexture = texPortalActive;
                     matControlPortal.SetFloat("_vOffset", 0.0f);
@@ -207,9 +206,9 @@ public class Input_Control : MonoBehaviour {
                 else {
                     // Maps elapsed time to a shader offset from 0.5 down to 0. With a 10 s
                     // cooldown and 4 s elapsed: 4 / 10 = 0.4, times 0.5 = 0.2, offset 0.3.
-                    timeLeft = timeLeft / playerControl.cooldownPortal;
-                    timeLeft = timeLeft * 0.5f;
-                    matControlPortal.SetFloat("_vOffset", (0.5f - timeLeft));
+                    timeElapsed = timeElapsed / playerControl.cooldownPortal;
+                    timeElapsed = timeElapsed * 0.5f;
+                    matControlPortal.SetFloat("_vOffset", (0.5f - timeElapsed));
                 }
             }
 

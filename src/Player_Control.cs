@@ -165,7 +165,7 @@ public partial class Player_Control : MonoBehaviour
         float fireDamReceived = 0f;
         float magicDamAdded = 0f;
         Vector3 iceDamAdded = Vector3.zero;
-        Vector3 fire = Vector3.zero;
+        Vector3 lightningDamAdded = Vector3.zero;
         Vector3 poisDamAdded = Vector3.zero;
         Vector2 bleedingDamAdded = Vector2.zero;
 
@@ -192,7 +192,7 @@ public partial class Player_Control : MonoBehaviour
                     iceDamAdded = new Vector3(forceDamage, 3f, 0f);
                     break;
                 case eDamageType.lightning:
-                    fire = new Vector3(forceDamage, 1f, 0f);
+                    lightningDamAdded = new Vector3(forceDamage, 1f, 0f);
                     break;
             }
         }
@@ -416,42 +416,42 @@ public partial class Player_Control : MonoBehaviour
             //lightning Damage
             if (newUserAttack == null || !newUserAttack.isCast)
             {
-                fire = new Vector3(0f, 3f, 0f);
-                fire.x= Random.Range(attack[(int)AI.attackMode].damLightning, attack[(int)AI.attackMode].damLightningMax);
-                fire.x += GetDamageByType(userAttackDamageList, eDamageType.lightning).x;
+                lightningDamAdded = new Vector3(0f, 3f, 0f);
+                lightningDamAdded.x= Random.Range(attack[(int)AI.attackMode].damLightning, attack[(int)AI.attackMode].damLightningMax);
+                lightningDamAdded.x += GetDamageByType(userAttackDamageList, eDamageType.lightning).x;
                 if (newUserAttack != null && newUserAttack.damageLightningFromPhys > 0f)
                 {
-                    fire.x += physDamReceived * newUserAttack.damageLightningFromPhys;
-                    if (newUserAttack.damageLightningDuration > fire.y)
+                    lightningDamAdded.x += physDamReceived * newUserAttack.damageLightningFromPhys;
+                    if (newUserAttack.damageLightningDuration > lightningDamAdded.y)
                     {
-                        fire.y = newUserAttack.damageLightningDuration;
+                        lightningDamAdded.y = newUserAttack.damageLightningDuration;
                     }
                 }
                 if (newUserAttack != null && newUserAttack.addLightningDam > 0f)
                 {
-                    fire.x += newUserAttack.addLightningDam;
+                    lightningDamAdded.x += newUserAttack.addLightningDam;
                 }
             }
             else if (newUserAttack != null && newUserAttack.isCast)
             {
                 if (newUserAttack.addLightningDam > 0f)
                 {
-                    fire.x += newUserAttack.addLightningDam;
+                    lightningDamAdded.x += newUserAttack.addLightningDam;
                 }
                 if (newUserAttack.damageLightningFromPhys > 0f)
                 {
-                    fire.x += cast.force * newUserAttack.damageLightningFromPhys;
+                    lightningDamAdded.x += cast.force * newUserAttack.damageLightningFromPhys;
                 }
 
-                if (fire.x > 0f)
+                if (lightningDamAdded.x > 0f)
                 {
-                    fire.x += getComp(component, eCompType.lightningTotal).y;
+                    lightningDamAdded.x += getComp(component, eCompType.lightningTotal).y;
                     // Cast lightning is re-rolled uniformly between 1 and the summed value, so the
                     // total is only a maximum.
-                    fire.x = Random.Range(1f, fire.x);
-                    if (newUserAttack.damageLightningDuration > fire.y)
+                    lightningDamAdded.x = Random.Range(1f, lightningDamAdded.x);
+                    if (newUserAttack.damageLightningDuration > lightningDamAdded.y)
                     {
-                        fire.y = newUserAttack.damageLightningDuration;
+                        lightningDamAdded.y = newUserAttack.damageLightningDuration;
                     }
                 }
             }
@@ -528,9 +528,9 @@ public partial class Player_Control : MonoBehaviour
         {
             damageReceived.Add(new DamageClass(eDamageType.ice, iceDamAdded.x, iceDamAdded.y, 0f, 0f));
         }
-        if (fire.x > 0f)
+        if (lightningDamAdded.x > 0f)
         {
-            damageReceived.Add(new DamageClass(eDamageType.lightning, fire.x, fire.y, 0f, 0f));
+            damageReceived.Add(new DamageClass(eDamageType.lightning, lightningDamAdded.x, lightningDamAdded.y, 0f, 0f));
             // Any lightning damage adds a flat 5 to the stun value.
             hitStunMod += 5f;
         }
@@ -545,17 +545,17 @@ public partial class Player_Control : MonoBehaviour
             //second implement for multi attack
             //should only effect attack types
             List<DamageClass> damageReceived2 = new List<DamageClass>();
-            float secdmd = 1f;
+            float secondDamageMod = 1f;
             // Secondary targets take damage scaled by secondDamageMod only when it is below 1, so
             // a value above 1 can never boost splash damage.
             if (newUserAttack != null && newUserAttack.secondDamageMod < 1f)
             {
-                secdmd = newUserAttack.secondDamageMod;
+                secondDamageMod = newUserAttack.secondDamageMod;
             }
 
             foreach (DamageClass d in damageReceived)
             {
-                damageReceived2.Add(new DamageClass(d.type, d.scale * secdmd, d.duration, d.infectOther, 0f));
+                damageReceived2.Add(new DamageClass(d.type, d.scale * secondDamageMod, d.duration, d.infectOther, 0f));
             }
 
             //attack main and ri
@@ -563,11 +563,11 @@ public partial class Player_Control : MonoBehaviour
             // The main target must stay at index 0. The loop below gives it the unscaled damage,
             // the frozen chance and the main impact sound.
             listEnemiesToAttack.Add(enemyToAttack);
-            float additonalFrozenChance = 0f;
+            float additionalFrozenChance = 0f;
             if (newUserAttack != null)
             {
 
-                additonalFrozenChance = newUserAttack.frozenChance;
+                additionalFrozenChance = newUserAttack.frozenChance;
                 if (newUserAttack.particleImpactAttack != null)
                 {
 
@@ -628,18 +628,18 @@ public partial class Player_Control : MonoBehaviour
                     }
                 }
             }
-            Vector2 killed = new Vector2(0f, 0f);
+            Vector2 damageDealt = new Vector2(0f, 0f);
             for (int i = 0; i < listEnemiesToAttack.Count; i++)
             {
                 if (i == 0)
                 {
-                    // The main target alone gets the extra frozen chance. killed.y is used below
-                    // as the amount for life drain and leech.
-                    killed = listEnemiesToAttack[i].AttackFromPlayer(this, damageReceived, hitStunMod, hitKnockBackMod, critHappened, additonalFrozenChance);
+                    // The main target alone gets the extra frozen chance. damageDealt.y is used
+                    // below as the amount for life drain and leech.
+                    damageDealt = listEnemiesToAttack[i].AttackFromPlayer(this, damageReceived, hitStunMod, hitKnockBackMod, critHappened, additionalFrozenChance);
                 }
                 else
                 {
-                    killed = listEnemiesToAttack[i].AttackFromPlayer(this, damageReceived2, hitStunMod, hitKnockBackMod, critHappened);
+                    damageDealt = listEnemiesToAttack[i].AttackFromPlayer(this, damageReceived2, hitStunMod, hitKnockBackMod, critHappened);
                 }
 
                 if (newUserAttack != null)
@@ -670,11 +670,11 @@ public partial class Player_Control : MonoBehaviour
                     updatePotionBar();
                 }
 
-                if (killed.y > 0f)
+                if (damageDealt.y > 0f)
                 {
                     if (newUserAttack != null && newUserAttack.lifeDrain > 0)
                     {
-                        life += killed.y * newUserAttack.lifeDrain;
+                        life += damageDealt.y * newUserAttack.lifeDrain;
                         // Life is capped at the maximum after any gain, and the low-health overlay
                         // is refreshed.
                         if (life > lifeMax) life = lifeMax;
@@ -683,7 +683,7 @@ public partial class Player_Control : MonoBehaviour
 
                     if (attack[(int)AI.attackMode].lifeLeech > 0f)
                     {
-                        DrainLife(killed.y);
+                        DrainLife(damageDealt.y);
                     }
                 }
                 if (newUserAttack == null || !newUserAttack.isCast)
@@ -751,8 +751,8 @@ public partial class Player_Control : MonoBehaviour
             if (isMiss)
             {
                 //dodged
-                DamageClass middedDamageShowOutput = new DamageClass(eDamageType.fire, 0f, 0f, 0f, 0f);
-                remote.gameControl.InitDamageMessage(transform.position, middedDamageShowOutput, false, true, false);
+                DamageClass missedDamageShowOutput = new DamageClass(eDamageType.fire, 0f, 0f, 0f, 0f);
+                remote.gameControl.InitDamageMessage(transform.position, missedDamageShowOutput, false, true, false);
             }
         }
     }
