@@ -1601,8 +1601,8 @@ public class Enemy_Control : MonoBehaviour
         {
             // A heal mod is capped at 40% of the player's better damage per second from the two
             // attack slots.
-            float avgDamageMelee = remote.playerControl.attack[1].damMin / remote.playerControl.attack[1].speed;
-            float avgDamageRanged = remote.playerControl.attack[2].damMin / remote.playerControl.attack[2].speed;
+            float avgDamageMelee = remote.playerControl.attack[(int)eAttackTypes.melee].damMin / remote.playerControl.attack[(int)eAttackTypes.melee].speed;
+            float avgDamageRanged = remote.playerControl.attack[(int)eAttackTypes.ranged].damMin / remote.playerControl.attack[(int)eAttackTypes.ranged].speed;
             modValue = Mathf.Min(modValue, Mathf.Max(avgDamageMelee, avgDamageRanged) * 0.4f);
         }
         else if (modType == eEnemyMod.spendLife)

@@ -6,7 +6,6 @@ public enum eAttackMode { fist, melee, ranged }
 // Indexes attack[] and attEquip[]: [1] is melee, [2] ranged.
 public enum eAttackTypes { fist, melee, ranged }
 
-// HitEnemy's splash reads enemies[1] as the awake enemies, so active must stay 1.
 public enum eEnemyList { normal, active, targetable, inFight }
 
 public enum eEnemySpawnType { hunting = eEnemyList.active, fighting = eEnemyList.inFight }

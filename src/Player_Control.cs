@@ -152,7 +152,7 @@ public partial class Player_Control : MonoBehaviour
             didBlock = false;
         }
         //two hand melee
-        if (AI.attackMode == eAttackMode.melee && attEquip[1].twoHand)
+        if (AI.attackMode == eAttackMode.melee && attEquip[(int)eAttackTypes.melee].twoHand)
         {
             //no block
             isMiss = false;
@@ -593,20 +593,20 @@ public partial class Player_Control : MonoBehaviour
                     {
                         // Full-screen range is measured from the main target, not the player. Ice
                         // bolt slows nearby enemies instead of damaging them.
-                        for (int i = 0; i < remote.spawnControl.enemies[1].Count; i++)
+                        for (int i = 0; i < remote.spawnControl.enemies[(int)eEnemyList.active].Count; i++)
                         {
-                            if (remote.spawnControl.enemies[1][i] == enemyToAttack) continue;
-                            if (Vector3.Distance(enemyToAttack.transform.position, remote.spawnControl.enemies[1][i].transform.position) <= newUserAttack.range)
+                            if (remote.spawnControl.enemies[(int)eEnemyList.active][i] == enemyToAttack) continue;
+                            if (Vector3.Distance(enemyToAttack.transform.position, remote.spawnControl.enemies[(int)eEnemyList.active][i].transform.position) <= newUserAttack.range)
                             {
                                 if (newUserAttack.activeSkill == ePlayerSkillType.iceBolt)
                                 {
                                     //ice bolt calm other enemies
-                                    remote.spawnControl.enemies[1][i].AddModOverTime(eEnemyMod.attackSpeed, -50f, 3f);
-                                    remote.spawnControl.enemies[1][i].AddModOverTime(eEnemyMod.speed, -0.5f, 3f);
+                                    remote.spawnControl.enemies[(int)eEnemyList.active][i].AddModOverTime(eEnemyMod.attackSpeed, -50f, 3f);
+                                    remote.spawnControl.enemies[(int)eEnemyList.active][i].AddModOverTime(eEnemyMod.speed, -0.5f, 3f);
                                 }
                                 else
                                 {
-                                    listEnemiesToAttack.Add(remote.spawnControl.enemies[1][i]);
+                                    listEnemiesToAttack.Add(remote.spawnControl.enemies[(int)eEnemyList.active][i]);
                                 }
                             }
                         }
@@ -614,15 +614,15 @@ public partial class Player_Control : MonoBehaviour
                     else if (newUserAttack.posType == eAttackEffectPosType.onPlayerPos)
                     {
 
-                        for (int i = 0; i < remote.spawnControl.enemies[1].Count; i++)
+                        for (int i = 0; i < remote.spawnControl.enemies[(int)eEnemyList.active].Count; i++)
                         {
-                            if (remote.spawnControl.enemies[1][i] == enemyToAttack) continue;
-                            if (remote.spawnControl.enemies[1][i].distanceToPlayer <= newUserAttack.range)
+                            if (remote.spawnControl.enemies[(int)eEnemyList.active][i] == enemyToAttack) continue;
+                            if (remote.spawnControl.enemies[(int)eEnemyList.active][i].distanceToPlayer <= newUserAttack.range)
                             {
                                 // A frustum of 0 means no angle limit. Otherwise the enemy's angle
                                 // to the player must be within it.
-                                if (newUserAttack.frustum == 0f || remote.spawnControl.enemies[1][i].angleToPlayer <= newUserAttack.frustum)
-                                    listEnemiesToAttack.Add(remote.spawnControl.enemies[1][i]);
+                                if (newUserAttack.frustum == 0f || remote.spawnControl.enemies[(int)eEnemyList.active][i].angleToPlayer <= newUserAttack.frustum)
+                                    listEnemiesToAttack.Add(remote.spawnControl.enemies[(int)eEnemyList.active][i]);
                             }
                         }
                     }
@@ -707,7 +707,7 @@ public partial class Player_Control : MonoBehaviour
                         }
                         else
                         {
-                            switch (attEquip[1].weaponType)
+                            switch (attEquip[(int)eAttackTypes.melee].weaponType)
                             {
                                 case eWeaponType.mace:
                                     sfxPlay(ePlayerSoundType.multiBlunt);
@@ -722,7 +722,7 @@ public partial class Player_Control : MonoBehaviour
                                 default:
                                     // This covers only the enum's default weapon type; other
                                     // unlisted types play no multi-hit sound.
-                                    if (attEquip[1].weaponType == default(eWeaponType))
+                                    if (attEquip[(int)eAttackTypes.melee].weaponType == default(eWeaponType))
                                     {
                                         sfxPlay(ePlayerSoundType.multiBlade);
                                     }
@@ -1060,11 +1060,11 @@ public partial class Player_Control : MonoBehaviour
         if (enemy == null)
         {
             //only default
-            if (attEquip[2].weapon)
+            if (attEquip[(int)eAttackTypes.ranged].weapon)
             {
                 mode = eAttackMode.ranged;
             }
-            else if (attEquip[1].weapon)
+            else if (attEquip[(int)eAttackTypes.melee].weapon)
             {
                 mode = eAttackMode.melee;
             }
@@ -1076,7 +1076,7 @@ public partial class Player_Control : MonoBehaviour
         else
         {
             //only default
-            if (attEquip[2].weapon)
+            if (attEquip[(int)eAttackTypes.ranged].weapon)
             {
                 // With autofightStyle 0 a ranged weapon is always used. Otherwise melee is used
                 // only when the enemy is within meleeRange plus that fraction of its distance.
@@ -1085,7 +1085,7 @@ public partial class Player_Control : MonoBehaviour
                 {
                     mode = eAttackMode.ranged;
                 }
-                else if (attEquip[1].weapon)
+                else if (attEquip[(int)eAttackTypes.melee].weapon)
                 {
                     mode = eAttackMode.melee;
                 }
@@ -1094,7 +1094,7 @@ public partial class Player_Control : MonoBehaviour
                     mode = eAttackMode.fist;
                 }
             }
-            else if (attEquip[1].weapon)
+            else if (attEquip[(int)eAttackTypes.melee].weapon)
             {
                 mode = eAttackMode.melee;
             }
