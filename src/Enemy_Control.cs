@@ -245,7 +245,7 @@ public class Enemy_Control : MonoBehaviour
 
     private static readonly string[] eEnemySpeakerTypeNames = System.Enum.GetNames(typeof(eEnemySpeakerType));
     private static readonly string[] eEnemySoundTypeNames = System.Enum.GetNames(typeof(eEnemySoundType));
-    private static readonly string[] eDamatTypeNames = System.Enum.GetNames(typeof(eDamageType));
+    private static readonly string[] eDamageTypeNames = System.Enum.GetNames(typeof(eDamageType));
     private static readonly string[] eEnemyStateNames = System.Enum.GetNames(typeof(eEnemyState));
 
     private SoundPlayer[] soundPlayer;
@@ -1381,7 +1381,6 @@ public class Enemy_Control : MonoBehaviour
     private List<Vector2Int> GetNewPath(Vector2Int target)
     {
         List<Vector2Int> path = null;
-        Vector3 vec3FloorPlusOne = new Vector3(0f, 2f, 0f);
 
         Vector2Int losTile = remote.dungeonControl.checkTileLoS(movement.tile, target);
 
@@ -1789,7 +1788,7 @@ public class Enemy_Control : MonoBehaviour
                                             // per-second damage over 6 s. The highest infection
                                             // chance seen so far is carried on so it can spread
                                             // again.
-                                            dotDamageList.Add(new DamageClass(eDamageType.poison, DoT[i][k].damage * 6f, 6f, highestInfectPerType[i] * 1f, 0f));
+                                            dotDamageList.Add(new DamageClass(eDamageType.poison, DoT[i][k].damage * 6f, 6f, highestInfectPerType[i], 0f));
                                             checkedEnemy.GetDamage(dotDamageList);
                                         }
                                     }
@@ -1998,21 +1997,21 @@ public class Enemy_Control : MonoBehaviour
                         break;
                     case eDamageType.poison:
                     case eDamageType.bleeding:
-                        DoTClass DoT = new DoTClass();
-                        DoT.type = currentDamage.type;
-                        DoT.startTime = Time.time;
-                        DoT.duration = currentDamage.duration;
+                        DoTClass newDoT = new DoTClass();
+                        newDoT.type = currentDamage.type;
+                        newDoT.startTime = Time.time;
+                        newDoT.duration = currentDamage.duration;
                         // The stored value is damage per second. A duration of 0 would divide by
                         // zero here.
-                        DoT.damage = damageScale / DoT.duration;
-                        DoT.infectOther = currentDamage.infectOther;
-                        if (DoT.type == eDamageType.poison)
+                        newDoT.damage = damageScale / newDoT.duration;
+                        newDoT.infectOther = currentDamage.infectOther;
+                        if (newDoT.type == eDamageType.poison)
                         {
-                            this.DoT[0].Add(DoT);
+                            DoT[0].Add(newDoT);
                         }
-                        else if (DoT.type == eDamageType.bleeding)
+                        else if (newDoT.type == eDamageType.bleeding)
                         {
-                            this.DoT[1].Add(DoT);
+                            DoT[1].Add(newDoT);
                         }
                         dotActive[(int)currentDamage.type] = true;
                         break;
@@ -2608,7 +2607,7 @@ public class Enemy_Control : MonoBehaviour
 
         init.lifeReg = monClass.lifeReg + qualityScale.regeneration;
 
-        dotActive = new bool[eDamatTypeNames.Length];
+        dotActive = new bool[eDamageTypeNames.Length];
 
         init.rushSpeed = monClass.rushSpeed * Random.Range(0.9f, 1.1f);
         init.rushSpeed *= qualityScale.rushSpeed;
