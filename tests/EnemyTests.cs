@@ -9,7 +9,7 @@ public class EnemyTests
         return scene.spawn.enemies[(int)eEnemyList.normal].FindAll(e => e.nameID == nameID).Count;
     }
 
-    // Job 14: the skeleton six tiles off in sight wakes, the archer 16 off sleeps; once the
+    // The skeleton six tiles off in sight wakes, the archer 16 off sleeps; once the
     // player is more than 12 tiles away the skeleton sleeps again.
     [Fact]
     public void AnEnemyWakesInSightAndSleepsAgainOutOfRange()
@@ -58,7 +58,7 @@ public class EnemyTests
         Assert.Equal(arena, skeleton.AI.isActive);
     }
 
-    // Job 15: the skeleton rushes at a harmless player and hits it in melee.
+    // The skeleton rushes at a harmless player and hits it in melee.
     [Fact]
     public void AnEnemyRushesAtThePlayerAndHitsInMelee()
     {
@@ -140,7 +140,7 @@ public class EnemyTests
         Assert.Equal(91f, scene.player.life);
     }
 
-    // Job 16: a hit takes life; the killing blow counts no overkill, drops loot and gives xp.
+    // A hit takes life; the killing blow counts no overkill, drops loot and gives xp.
     [Fact]
     public void AnEnemyTakesDamageAndDiesWithLootAndXp()
     {
@@ -253,7 +253,7 @@ public class EnemyTests
         Assert.Equal(1, Living(scene, "Skeleton"));
     }
 
-    // Job 17: a rare spawn gets an aura; a damage aura pulses to a normal enemy in range.
+    // A rare spawn gets an aura; a damage aura pulses to a normal enemy in range.
     [Fact]
     public void ARareEnemysAuraPulsesToNearbyNormalEnemies()
     {
@@ -317,7 +317,7 @@ public class EnemyTests
         Assert.Equal(0.75f, guard.defense.toBlock, 3);
     }
 
-    // Job 18: a champion is scaled up, its enemy_dif material gets the quality's fx shader,
+    // A champion is scaled up, its enemy_dif material gets the quality's fx shader,
     // the outline its colour, life and xp the quality's scale; its parts are found by tag.
     [Fact]
     public void AChampionIsSetUpFromItsMonsterAndQuality()
@@ -364,7 +364,7 @@ public class EnemyTests
         Assert.Equal(eEnemyQualityType.normal, Play.Enemy(scene, "Skeleton").quality);
     }
 
-    // Job 19: nearest first, ties by lowest life; lowest life; lowest weight; help distance
+    // Nearest first, ties by lowest life; lowest life; lowest weight; help distance
     // descending.
     [Fact]
     public void EnemiesAreOrderedByDistanceLifeWeightAndHelpDistance()

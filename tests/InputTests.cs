@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-9: the player's taps, holds, drags and keys through Input_Control.
+/// The player's taps, holds, drags and keys through Input_Control.
 /// </summary>
 public class InputTests
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 20: InstanceFinder caches one scene object a type.
+/// InstanceFinder caches one scene object a type.
 /// </summary>
 public class InstanceFinderTests
 {

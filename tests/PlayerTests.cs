@@ -14,7 +14,7 @@ public class PlayerTests
         return skeleton;
     }
 
-    // Job 10: out of melee range nothing happens; in range the hit wounds and refills the potion.
+    // Out of melee range nothing happens; in range the hit wounds and refills the potion.
     [Fact]
     public void HitEnemyInMeleeRangeWoundsTheEnemyAndRefillsThePotion()
     {
@@ -106,7 +106,7 @@ public class PlayerTests
         Assert.Equal(11f, scene.player.potion.life);
     }
 
-    // Job 11: once the skeleton fights, the player picks it, walks up and kills it unordered.
+    // Once the skeleton fights, the player picks it, walks up and kills it unordered.
     [Fact]
     public void ThePlayerFightsOnItsOwnOnceAnEnemyFights()
     {
@@ -135,7 +135,7 @@ public class PlayerTests
         Assert.Same(front, scene.player.AI.nextTargetEnemy);
     }
 
-    // Job 12: regeneration and potion refill each second, then enemy hits down to death.
+    // Regeneration and potion refill each second, then enemy hits down to death.
     [Fact]
     public void LifeRegeneratesUntilEnemyHitsKillThePlayer()
     {
@@ -181,7 +181,7 @@ public class PlayerTests
         Assert.False(p.deathScreen.enabled);
     }
 
-    // Job 13: a throw within reach lands where aimed; a farther one is pulled back to the reach.
+    // A throw within reach lands where aimed; a farther one is pulled back to the reach.
     [Fact]
     public void GrenadeTargetIsKeptWithinReach()
     {
