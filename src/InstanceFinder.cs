@@ -26,7 +26,7 @@ public static class InstanceFinder {
             sInstances[type] = result;
         }
 
-        return (T)(object)result;
+        return (T)result;
     }
 
     /// <summary>
@@ -34,10 +34,9 @@ public static class InstanceFinder {
     /// it every so often to clear out any null-valued keys.
     /// </summary>
     public static void CollectGarbage() {
-        var keyValuePairs = sInstances;
         // ToArray copies the matches first, so entries can be removed without changing the
         // dictionary during enumeration.
-        var deadKeys = keyValuePairs.Where(pair => pair.Value == null).ToArray();
+        var deadKeys = sInstances.Where(pair => pair.Value == null).ToArray();
         foreach (var deadKey in deadKeys) {
             sInstances.Remove(deadKey.Key);
         }
