@@ -5,10 +5,10 @@ public partial class Player_Control : MonoBehaviour
 {
     public void HitEnemy(Enemy_Control enemyToAttack, UserAttack newUserAttack = null, float forceDamage = 0f, eDamageType forceDamageType = eDamageType.bleeding)
     {
-        float criticalRange = AI.meleeRange;
+        float reach = AI.meleeRange;
         if (newUserAttack != null && newUserAttack.isCast)
         {
-            criticalRange = 20f;
+            reach = 20f;
             if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
             {
                 remote.gameControl.stats[remote.gameControl.arcade.stageIndex].attackRanged += 1;
@@ -16,7 +16,7 @@ public partial class Player_Control : MonoBehaviour
         }
         else if (AI.attackMode == eAttackMode.melee)
         {
-            criticalRange = AI.meleeRange;
+            reach = AI.meleeRange;
             if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
             {
                 remote.gameControl.stats[remote.gameControl.arcade.stageIndex].attackMelee++;
@@ -24,16 +24,16 @@ public partial class Player_Control : MonoBehaviour
         }
         else if (AI.attackMode == eAttackMode.ranged)
         {
-            criticalRange = 20f;
+            reach = 20f;
             if (remote.gameControl.gameSettings.arcadeMode != eArcadeMode.arena)
             {
                 remote.gameControl.stats[remote.gameControl.arcade.stageIndex].attackRanged += 1;
             }
         }
-        // The range check uses criticalRange chosen above: 20 for casts and ranged attacks, melee
+        // The range check uses the reach chosen above: 20 for casts and ranged attacks, melee
         // range otherwise. A dead player, a missing or dead target, or a target out of range ends
         // the attack. A queued manual attack is dropped so it is not retried.
-        if (AI.dead || enemyToAttack == null || !enemyToAttack.AI.isAlive || enemyToAttack.distanceToPlayer > criticalRange)
+        if (AI.dead || enemyToAttack == null || !enemyToAttack.AI.isAlive || enemyToAttack.distanceToPlayer > reach)
         {
             if (!AI.currentAttackIsAutoAttack)
             {
